@@ -508,6 +508,11 @@ namespace ScorpioNetworkStreaming
 
         private void FileSystemWatcher_Changed(object sender, FileSystemEventArgs e)
         {
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.InvokeAsync(() => FileSystemWatcher_Changed(sender, e));
+                return;
+            }
             try
             {
                 filesListBox.ItemsSource = Directory.GetFiles(ViewModel.BasePath).Select(c => new FileInfo(c)).Select(c => new ScorpioServerFile
