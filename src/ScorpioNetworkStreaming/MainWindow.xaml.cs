@@ -297,7 +297,7 @@ namespace ScorpioNetworkStreaming
                                         var str1 = reader.ReadString(ref bytesIn);
                                         var sscsf = Newtonsoft.Json.JsonConvert.DeserializeObject<ScorpioServerFile>(str1);
                                         if (sscsf.FullName != null)
-                                            file = new FileInfo(sscsf.FullName).OpenRead();
+                                            file = new FileInfo(InBasePath(sscsf.FullName)).OpenRead();
                                         else if (!string.IsNullOrEmpty(sscsf.Folder))
                                         {
                                             file = Directory.GetDirectories(ViewModel.BasePath).Select(c => new DirectoryInfo(c)).First(c => c.Name == sscsf.Folder).GetFiles().First(c => c.Name == sscsf.Name).OpenRead();
@@ -315,7 +315,7 @@ namespace ScorpioNetworkStreaming
                                         IEnumerable<FileInfo> subtitles;
                                         if (sscsf.FullName != null)
                                         {
-                                            subtitles = new FileInfo(sscsf.FullName).Directory.GetFiles().Where(c => c.Name.Contains(sscsf.Name.Replace(sscsf.FileType, string.Empty))).Where(c => c.Extension.IsSubtitleType());
+                                            subtitles = new FileInfo(InBasePath(sscsf.FullName)).Directory.GetFiles().Where(c => c.Name.Contains(sscsf.Name.Replace(sscsf.FileType, string.Empty))).Where(c => c.Extension.IsSubtitleType());
                                         }
                                         else if (!string.IsNullOrEmpty(sscsf.Folder))
                                         {
@@ -354,7 +354,7 @@ namespace ScorpioNetworkStreaming
                                     break;
                                 case SocketAction.GET_ALL_FOLDERS_IN_SUBFOLDER:
                                     {
-                                        var str = Newtonsoft.Json.JsonConvert.SerializeObject(Directory.GetDirectories(reader.ReadString(ref bytesIn)).Select(c => new DirectoryInfo(c)).Select(c => new ScorpioServerFolder
+                                        var str = Newtonsoft.Json.JsonConvert.SerializeObject(Directory.GetDirectories(InBasePath(reader.ReadString(ref bytesIn))).Select(c => new DirectoryInfo(c)).Select(c => new ScorpioServerFolder
                                         {
                                             Name = c.Name,
                                             FullName = c.FullName,
@@ -369,7 +369,7 @@ namespace ScorpioNetworkStreaming
                                         var str1 = reader.ReadString(ref bytesIn);
                                         if (Directory.Exists(str1))
                                         {
-                                            var folderName = new DirectoryInfo(str1);
+                                            var folderName = new DirectoryInfo(InBasePath(str1));
                                             var str = Newtonsoft.Json.JsonConvert.SerializeObject(Directory.GetFiles(str1).Select(c => new FileInfo(c)).Select(c => new ScorpioServerFile
                                             {
                                                 Name = c.Name,
@@ -430,7 +430,6 @@ namespace ScorpioNetworkStreaming
                 statusTextBlock.Text = string.Empty;
                 statusTextBlock.Text = "stopped";
                 IsRunning = false;
-                throw ex;
             }
 
 
@@ -449,6 +448,20 @@ namespace ScorpioNetworkStreaming
                     messageTextBlock.Text = string.Empty;
                 });
             });
+        }
+
+        /// <summary>
+        /// The full path of a path that a client sends, refused unless it lies in the shared folder.
+        /// </summary>
+        private string InBasePath(string path)
+        {
+            var fullPath = Path.GetFullPath(path);
+            var basePath = Path.GetFullPath(ViewModel.BasePath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            if (!fullPath.StartsWith(basePath, StringComparison.OrdinalIgnoreCase))
+            {
+                throw new UnauthorizedAccessException($"{path} is outside the shared folder.");
+            }
+            return fullPath;
         }
 
         private ActiveTcpListener server;
