@@ -216,7 +216,7 @@ namespace ScorpioNetworkStreaming
                         BinaryReader2 reader = new BinaryReader2(stream);
                         BinaryWriter2 writer = new BinaryWriter2(stream);
                         FileStream file = null;
-                        BinaryReader multipleReader = null;
+                        BinaryReader fileReader = null;
                         int action;
                         while ((action = reader.ReadInt32()) != (int)SocketAction.Disconnect)
                         {
@@ -252,11 +252,11 @@ namespace ScorpioNetworkStreaming
                                 case SocketAction.REQUEST_BLOCK:
                                     {
                                         uint length = reader.ReadUInt32();
-                                        multipleReader = new BinaryReader(file);
+                                        fileReader = new BinaryReader(file);
                                         uint blockSize = (uint)Math.Min(file.Length - file.Position, length);
                                         if (length == blockSize)
                                         {
-                                            var buffer = multipleReader.ReadBytes((int)length);
+                                            var buffer = fileReader.ReadBytes((int)length);
 
                                             writer.Write(buffer);
                                             bytesOut += buffer.Length;
@@ -264,12 +264,12 @@ namespace ScorpioNetworkStreaming
                                         }
                                         else
                                         {
-                                            var tmp = multipleReader.ReadBytes((int)blockSize);
+                                            var block = fileReader.ReadBytes((int)blockSize);
                                             var result = new byte[length];
-                                            tmp.CopyTo(result, 0);
+                                            block.CopyTo(result, 0);
 
                                             writer.Write(result);
-                                            bytesOut += tmp.Length;
+                                            bytesOut += block.Length;
                                             writer.Flush();
                                         }
                                     }
@@ -294,36 +294,36 @@ namespace ScorpioNetworkStreaming
                                             file.Dispose();
                                             file = null;
                                         }
-                                        var str1 = reader.ReadString(ref bytesIn);
-                                        var sscsf = Newtonsoft.Json.JsonConvert.DeserializeObject<ScorpioServerFile>(str1);
-                                        if (sscsf.FullName != null)
-                                            file = new FileInfo(InBasePath(sscsf.FullName)).OpenRead();
-                                        else if (!string.IsNullOrEmpty(sscsf.Folder))
+                                        var json = reader.ReadString(ref bytesIn);
+                                        var serverFile = Newtonsoft.Json.JsonConvert.DeserializeObject<ScorpioServerFile>(json);
+                                        if (serverFile.FullName != null)
+                                            file = new FileInfo(InBasePath(serverFile.FullName)).OpenRead();
+                                        else if (!string.IsNullOrEmpty(serverFile.Folder))
                                         {
-                                            file = Directory.GetDirectories(ViewModel.BasePath).Select(c => new DirectoryInfo(c)).First(c => c.Name == sscsf.Folder).GetFiles().First(c => c.Name == sscsf.Name).OpenRead();
+                                            file = Directory.GetDirectories(ViewModel.BasePath).Select(c => new DirectoryInfo(c)).First(c => c.Name == serverFile.Folder).GetFiles().First(c => c.Name == serverFile.Name).OpenRead();
                                         }
                                         else
                                         {
-                                            file = Directory.GetFiles(ViewModel.BasePath).Select(c => new FileInfo(c)).First(c => c.Name == sscsf.Name).OpenRead();
+                                            file = Directory.GetFiles(ViewModel.BasePath).Select(c => new FileInfo(c)).First(c => c.Name == serverFile.Name).OpenRead();
                                         }
                                     }
                                     break;
                                 case SocketAction.GET_ALL_SUBTITLES:
                                     {
-                                        var str1 = reader.ReadString(ref bytesIn);
-                                        var sscsf = Newtonsoft.Json.JsonConvert.DeserializeObject<ScorpioServerFile>(str1);
+                                        var json = reader.ReadString(ref bytesIn);
+                                        var serverFile = Newtonsoft.Json.JsonConvert.DeserializeObject<ScorpioServerFile>(json);
                                         IEnumerable<FileInfo> subtitles;
-                                        if (sscsf.FullName != null)
+                                        if (serverFile.FullName != null)
                                         {
-                                            subtitles = new FileInfo(InBasePath(sscsf.FullName)).Directory.GetFiles().Where(c => c.Name.Contains(sscsf.Name.Replace(sscsf.FileType, string.Empty))).Where(c => c.Extension.IsSubtitleType());
+                                            subtitles = new FileInfo(InBasePath(serverFile.FullName)).Directory.GetFiles().Where(c => c.Name.Contains(serverFile.Name.Replace(serverFile.FileType, string.Empty))).Where(c => c.Extension.IsSubtitleType());
                                         }
-                                        else if (!string.IsNullOrEmpty(sscsf.Folder))
+                                        else if (!string.IsNullOrEmpty(serverFile.Folder))
                                         {
-                                            subtitles = Directory.GetDirectories(ViewModel.BasePath).Select(c => new DirectoryInfo(c)).First(c => c.Name == sscsf.Folder).GetFiles().Where(c => c.Name.Contains(sscsf.Name.Replace(sscsf.FileType, string.Empty))).Where(c => c.Extension.IsSubtitleType());
+                                            subtitles = Directory.GetDirectories(ViewModel.BasePath).Select(c => new DirectoryInfo(c)).First(c => c.Name == serverFile.Folder).GetFiles().Where(c => c.Name.Contains(serverFile.Name.Replace(serverFile.FileType, string.Empty))).Where(c => c.Extension.IsSubtitleType());
                                         }
                                         else
                                         {
-                                            subtitles = Directory.GetFiles(ViewModel.BasePath).Select(c => new FileInfo(c)).Where(c => c.Name.Contains(sscsf.Name.Replace(sscsf.FileType, string.Empty))).Where(c => c.Extension.IsSubtitleType());
+                                            subtitles = Directory.GetFiles(ViewModel.BasePath).Select(c => new FileInfo(c)).Where(c => c.Name.Contains(serverFile.Name.Replace(serverFile.FileType, string.Empty))).Where(c => c.Extension.IsSubtitleType());
                                         }
                                         List<SubtitlePackage> packages = new List<SubtitlePackage>();
                                         foreach (FileInfo item in subtitles)
@@ -366,23 +366,23 @@ namespace ScorpioNetworkStreaming
                                     break;
                                 case SocketAction.GET_ALL_FILES:
                                     {
-                                        var str1 = reader.ReadString(ref bytesIn);
-                                        if (Directory.Exists(str1))
+                                        var path = reader.ReadString(ref bytesIn);
+                                        if (Directory.Exists(path))
                                         {
-                                            var folderName = new DirectoryInfo(InBasePath(str1));
-                                            var str = Newtonsoft.Json.JsonConvert.SerializeObject(Directory.GetFiles(str1).Select(c => new FileInfo(c)).Select(c => new ScorpioServerFile
+                                            var folder = new DirectoryInfo(InBasePath(path));
+                                            var str = Newtonsoft.Json.JsonConvert.SerializeObject(Directory.GetFiles(path).Select(c => new FileInfo(c)).Select(c => new ScorpioServerFile
                                             {
                                                 Name = c.Name,
                                                 ContentType = c.Extension.GetContentType(),
                                                 FileType = c.Extension,
-                                                Folder = folderName.Name,
+                                                Folder = folder.Name,
                                                 FullName = c.FullName
                                             }));
                                             writer.Write(str, ref bytesOut);
                                         }
                                         else
                                         {
-                                            var folder = Directory.GetDirectories(ViewModel.BasePath).Select(c => new DirectoryInfo(c)).First(c => c.Name == str1);
+                                            var folder = Directory.GetDirectories(ViewModel.BasePath).Select(c => new DirectoryInfo(c)).First(c => c.Name == path);
                                             var str = Newtonsoft.Json.JsonConvert.SerializeObject(folder.GetFiles().Select(c => new ScorpioServerFile
                                             {
                                                 Name = c.Name,
@@ -567,18 +567,18 @@ namespace ScorpioNetworkStreaming
             {
                 if (e.AddedItems[0] is ScorpioServerFolder folder)
                 {
-                    var sfs = Directory.GetDirectories(ViewModel.BasePath).Select(c => new DirectoryInfo(c)).First(c => c.Name == folder.Name).GetFiles().Select(c => new ScorpioServerFile
+                    var files = Directory.GetDirectories(ViewModel.BasePath).Select(c => new DirectoryInfo(c)).First(c => c.Name == folder.Name).GetFiles().Select(c => new ScorpioServerFile
                     {
                         Name = c.Name,
                         ContentType = c.Extension.GetContentType(),
                         FileType = c.Extension,
                         Folder = folder.Name
                     });
-                    if (sfs != null && sfs.Any())
+                    if (files != null && files.Any())
                     {
                         folderFileTab.Visibility = Visibility.Visible;
                         folderFileTab.Header = folder.Name;
-                        folderFilesListBox.ItemsSource = sfs;
+                        folderFilesListBox.ItemsSource = files;
                         pivot.SelectedIndex = 2;
                     }
                     else
