@@ -203,8 +203,8 @@ namespace ScorpioNetworkStreaming
 
                 IsRunning = true;
 
-                status1.Visibility = Visibility.Visible;
-                status2.Visibility = Visibility.Visible;
+                statusBar.Visibility = Visibility.Visible;
+                bytesPerSecGrid.Visibility = Visibility.Visible;
                 while (true)
                 {
                     var client = await server.AcceptTcpClientAsync();
