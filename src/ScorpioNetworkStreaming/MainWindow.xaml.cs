@@ -83,15 +83,15 @@ namespace ScorpioNetworkStreaming
                         ni.Visible = false;
                     }
                 }),
-               new System.Windows.Forms.MenuItem("Start", (EventHandler)delegate (object s,EventArgs args)
+               new System.Windows.Forms.MenuItem("Start", delegate (object s,EventArgs args)
                 {
                     startButton_Click(this, null);
                 }),
-               new System.Windows.Forms.MenuItem("Stop", (EventHandler)delegate (object s,EventArgs args)
+               new System.Windows.Forms.MenuItem("Stop", delegate (object s,EventArgs args)
                 {
                     stopButton_Click(this, null);
                 }),
-               new System.Windows.Forms.MenuItem("Show Window", (EventHandler)delegate (object s,EventArgs args)
+               new System.Windows.Forms.MenuItem("Show Window", delegate (object s,EventArgs args)
                 {
                     if (this.WindowState==WindowState.Minimized)
                     {
@@ -100,7 +100,7 @@ namespace ScorpioNetworkStreaming
                         ni.Visible = false;
                     }
                 }),
-                 new System.Windows.Forms.MenuItem("Auto Startup", (EventHandler)delegate (object s,EventArgs args)
+                 new System.Windows.Forms.MenuItem("Auto Startup", delegate (object s,EventArgs args)
                 {
                     if (StartUpManager.IsAutoStart)
                     {
@@ -116,7 +116,7 @@ namespace ScorpioNetworkStreaming
                     }
                 }),
 
-               new System.Windows.Forms.MenuItem("Exit", (EventHandler)delegate (object s,EventArgs args)
+               new System.Windows.Forms.MenuItem("Exit", delegate (object s,EventArgs args)
                 {
                    ni.Dispose();
                    System.Environment.Exit(0);
