@@ -406,7 +406,7 @@ namespace ScorpioNetworkStreaming
 
             catch (System.Net.Sockets.SocketException ex)
             {
-                if (ex.ErrorCode == 10048)
+                if (ex.SocketErrorCode == SocketError.AddressAlreadyInUse)
                 {
                     System.Windows.MessageBox.Show(ex.Message);
                 }
